@@ -51,13 +51,24 @@ namespace PrideUI.Tests
             AssertUiColor("E28C00");
         }
 
+        [Fact]
+        public void SecondsPerColorOfZeroStillCycles()
+        {
+            // The slot is floored at the repaint interval (0.05 s), so the cycle never divides by
+            // zero: 0.25 s is two and a half 0.1 s cycles, where the first color has faded into the
+            // second.
+            using var host = new Host(Settings("Flag = Intersex\nSecondsPerColor = 0"));
+            host.Wait(0.25f);
+            AssertUiColor("7902AA");
+        }
+
         [Theory]
         // All: the flags end to end, each in its own order: Rainbow's 6 and Progress' 11 colors,
         // then Transgender's first, and so on to Intersex's last.
         [InlineData("All", 17, "5BCEFA")]
         [InlineData("All", 71, "7902AA")]
         // An unknown name gets the first flag's colors.
-        [InlineData("Pirate", 1, "FF8C00")]
+        [InlineData("Pirate", 6, "E40303")]
         public void FlagOptionGivesItsColors(string flag, int index, string hex)
         {
             using var host = new Host(Settings($"Flag = {flag}\nSecondsPerColor = 1"));
