@@ -23,7 +23,7 @@ namespace BepInEx
     }
 
     // The game's executable that the plugin loads into.
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Class)]
     public class BepInProcess : Attribute
     {
         public BepInProcess(string processName)
