@@ -264,11 +264,11 @@ namespace PrideUIMod
             {
                 _vanillaColor = raw;
             }
-            Color a = Readable(color);
+            Color shown = Readable(color);
             // Alpha is forced opaque whatever the palette or the lerp produced.
-            a.a = 1f;
-            SetUiColor(a);
-            _lastWritten = a;
+            shown.a = 1f;
+            SetUiColor(shown);
+            _lastWritten = shown;
         }
 
         // Writes the UI color, logging only the first failure of a run of failures.
