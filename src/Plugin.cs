@@ -141,9 +141,9 @@ namespace PrideUIMod
             _forceApply = true;
         }
 
-        // Bind() re-creates ("retires") any entry whose line doesn't match what the current build
-        // describes and parks the old line in OrphanedEntries, so obsolete settings from earlier
-        // builds would linger in the config file. Clearing them drops those lines on save.
+        // Lines in the file that no Bind() claims, such as settings retired from earlier builds,
+        // stay parked in OrphanedEntries, so they would linger in the config file. Clearing them
+        // drops those lines on save.
         private void PruneOrphanedEntries()
         {
             try
@@ -212,11 +212,11 @@ namespace PrideUIMod
             // An empty sequence falls back to white rather than dividing by a zero-length cycle.
             if (count == 0) return Color.white;
 
-            float slot = _secondsPerColor;          // each color's on-screen time...
-            float total = slot * count;             // ...so the whole cycle has a fixed length no
+            float slot = _secondsPerColor;          // each color's on-screen time, however many
+            float total = slot * count;             // colors the flag has
             // Wrapping keeps the phase bounded so float precision holds over long sessions. With 3
             // s per color and 6 colors the cycle is 18 s, so a phase of 20 s becomes 2 s.
-            if (_phase >= total) _phase %= total;   // matter how many colors it has.
+            if (_phase >= total) _phase %= total;
 
             float cursor = _phase / slot;
             // The clamp covers a phase that lands exactly on the cycle length after float
